@@ -31,7 +31,7 @@ public static class Program
 				await next();
 				return;
 			}
-			ctx.Response.StatusCode = 401;
+			ctx.Response.StatusCode = StatusCodes.Status401Unauthorized;
 			await ctx.Response.WriteAsync("Invalid or missing API key.");
 		});
 		app.MapGet("/healthz", () => new HealthResponse { Status = "ok", Version = Version, Hostname = Environment.MachineName });
@@ -58,7 +58,7 @@ public static class Program
 				await RunTesseractAsync(request.Content, doc);
 			else
 				throw new NotSupportedException($"Content type '{type}' cannot be read.");
-			result.IsValid = 1;
+			result.IsValid = (int)OcrResultStatus.Valid;
 		}
 		catch (Exception e)
 		{
